@@ -44,6 +44,12 @@ namespace AutoChess.Model
 	[CreateAssetMenu(fileName = "NewUnitDef", menuName = "Configs/UnitDef", order = 0)]
 	public class UnitDef : ScriptableObject
 	{
+		public enum UnitType
+		{
+			Melee,
+			Ranged,
+		}
+
 		public string unitId;
 		public UnitType unitType;
 		public UnitRace unitRace; 

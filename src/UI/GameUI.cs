@@ -41,7 +41,7 @@ namespace AutoChess.UI
         [System.Serializable]
         public class UnitsSpecUIInfo
         {
-            public UnitType unitType;
+            public UnitDef.UnitType unitType;
             public Sprite icon;
         }
 

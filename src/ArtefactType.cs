@@ -1,0 +1,9 @@
+namespace AutoChess
+{
+    public enum ArtefactType
+    {
+        Sword,
+        Shield,
+        Amulet,
+    }
+}
