@@ -17,11 +17,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public static Vector3 zero
-        {
-            get { return new Vector3(0, 0, 0); }
-        }
-
         public static Vector3 one
         {
             get { return new Vector3(1, 1, 1); }
@@ -219,11 +214,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message)
-        {
-            Console.Error.WriteLine(message);
-        }
-
         public static void LogWarning(object message)
         {
             Console.Error.WriteLine("Warning: " + message);
