@@ -82,7 +82,8 @@ namespace UnityEngine
         /// </summary>
         public static void Run(float seconds)
         {
-            for (int i = 0; i < Math.Round(seconds / FrameTime); i++)
+            double frames = Math.Round(seconds / FrameTime);
+            for (int i = 0; i < frames; i++)
             {
                 Frame();
             }
@@ -221,9 +222,13 @@ namespace UnityEngine
             return value;
         }
 
+        /// <summary>
+        /// A component of the frame's snapshot leaves the scene only by being destroyed, since a
+        /// scene load waits for the end of the frame.
+        /// </summary>
         private static bool IsRunning(Component component)
         {
-            return !component.IsDestroyed && component.gameObject.activeInHierarchy && component.gameObject.InScene;
+            return !component.IsDestroyed && component.gameObject.activeInHierarchy;
         }
 
         /// <summary>
