@@ -136,7 +136,7 @@ namespace AutoChess
             currentTime = 0;
             health = maxHealth;
             timer = 0;
-            gold = 99999999;
+            gold = 1;
             round = 0;
             level = 0;
 
@@ -208,9 +208,10 @@ namespace AutoChess
                 info.name = selectedUnit.GetDef().unitId;
                 info.def = selectedUnit.GetDef();
                 info.level = selectedUnit.GetLevel();
-                info.maxHealth = selectedUnit.GetDef().paramsPerLevel[info.level].health;
+                int pLevel = Mathf.Min(info.level, info.def.paramsPerLevel.Count - 1);
+                info.maxHealth = selectedUnit.GetDef().paramsPerLevel[pLevel].health;
                 info.health = info.maxHealth;
-                info.damage = selectedUnit.GetDef().paramsPerLevel[info.level].damage;
+                info.damage = selectedUnit.GetDef().paramsPerLevel[pLevel].damage;
                 info.descr = Model.UnitDef.GetUnitDescr(info.def);
             }
             else

@@ -130,6 +130,11 @@ namespace AutoChess
             // The target is always set here, because a non-empty list makes the nearest-distance
             // loop pick at least one unit.
             List<Cell> emptyNeightbors = field.GetEmptyNeightbors(target.GetCell());
+            // The unit's own cell is free for it, so a unit already next to the target stays there.
+            if (field.GetNeightbors(target.GetCell()).Contains(this.occupedCell))
+            {
+                emptyNeightbors.Add(this.occupedCell);
+            }
             if(emptyNeightbors.Count == 0)
             {
                 currentState = State.Idle;
@@ -170,9 +175,8 @@ namespace AutoChess
 
             this.parameters.health -= value;
 
-            // Reports the maximum health from the unclamped level, while Init clamps it, so a
-            // level past the table's end fails to index here.
-            OnTakeDamage.Invoke(this, parameters.health, this.def.paramsPerLevel[level].health);
+            int pLevel = Mathf.Min(level, def.paramsPerLevel.Count - 1);
+            OnTakeDamage.Invoke(this, parameters.health, this.def.paramsPerLevel[pLevel].health);
             if (parameters.health <= 0)
             {
                 this.Die();
@@ -306,9 +310,8 @@ namespace AutoChess
 
         private void ProcessSpecMove()
         {
-            // The idle flourish plays only while Idle. Nothing shown here returns the Aggro state
-            // to Idle.
-            if (this.currentState != UnitBase.State.Idle) return;
+            // The idle flourish plays while Idle, and repeats while the unit stays Aggro after it.
+            if (this.currentState != UnitBase.State.Idle && this.currentState != UnitBase.State.Aggro) return;
 
             specMoveTime += Time.deltaTime;
             if(specMoveTime > specMoveCurrentTime)
@@ -357,8 +360,7 @@ namespace AutoChess
             SoundManager.PlaySoundAtPosition(attackSound, transform.position, SoundManager.SoundType.Sound);
             transform.LookAt(target.transform);
             animator.SetTrigger(attackTriggerName);
-            // Damage is read with the unclamped level, unlike the parameters set in Init.
-            this.target.TakeDamage(def.paramsPerLevel[level].damage);
+            this.target.TakeDamage(parameters.damage);
             attackTime = Mathf.Max(def.attackCooldown, minAttackCooldown)
                 + UnityEngine.Random.Range(-0.2f, minAttackCooldown);
         }

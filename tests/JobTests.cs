@@ -16,11 +16,11 @@ namespace AutoChess.Tests
         [Fact]
         public void StartShowsANewGameWithAFreeRoll()
         {
-            Start();
+            Start(gold: null);
 
             Assert.Equal("Prepare", Text("Status"));
             Assert.Equal("Round 1", Text("Round"));
-            Assert.Equal("99999999", Text("Gold"));
+            Assert.Equal("1", Text("Gold"));
             Assert.Equal("0/1", Text("Chess"));
             Assert.All(new[] { 1, 2, 3 }, i => Assert.NotNull(Text("Item " + i + " Caption")));
             Assert.Equal("Player", Text("Name"));
@@ -117,6 +117,13 @@ namespace AutoChess.Tests
             Click("Shop");
             Click("Item 1");
             Assert.DoesNotContain(Units(), x => !x.IsEnemy());
+
+            // The start's one gold buys one normal unit.
+            Start(gold: null);
+            Click("Item 1");
+            Click("Item 2");
+            Assert.Single(Units());
+            Assert.Equal("0", Text("Gold"));
         }
 
         [Fact]
@@ -160,6 +167,26 @@ namespace AutoChess.Tests
         }
 
         [Fact]
+        public void LevelsPastTheParameterTableUseItsLastEntry()
+        {
+            Start();
+            Buy("Knight").GetDef().paramsPerLevel.RemoveRange(1, 2);
+            Click("Cell 0 0");
+            EngineLoop.Run(1);
+            foreach (string cell in new[] { "Cell 1 0", "Cell 2 0" })
+            {
+                Place("Knight", cell);
+            }
+            Assert.Equal(1, Assert.Single(Units()).GetLevel());
+            Assert.Equal("Health: 40", Text("Health"));
+
+            Click("Start");
+            EngineLoop.Run(15);
+            Assert.Equal("EndRound", Text("Status"));
+            Assert.Equal("Health: 100", Text("Health"));
+        }
+
+        [Fact]
         public void SellingRefundsTheCopiesMergedIntoTheUnit()
         {
             Start();
@@ -180,7 +207,7 @@ namespace AutoChess.Tests
         {
             Start();
             Click("Exp");
-            Assert.Equal("99999994", Text("Gold"));
+            Assert.Equal("9995", Text("Gold"));
             Assert.Equal("Level: 2", Text("Level"));
             Assert.Equal("0/2", Text("Chess"));
 
@@ -223,6 +250,24 @@ namespace AutoChess.Tests
             Assert.False(knight.IsDead());
             Assert.Null(Find("HealthDisplay(Clone)"));
             Assert.Equal(paid, Text("Gold"));
+        }
+
+        [Fact]
+        public void UnitNextToItsTargetStrikesWithoutMoving()
+        {
+            // With this seed the krip comes on Cell 2 4.
+            Start(6);
+            UnitBase knight = Place("Knight", "Cell 0 0");
+            EngineLoop.Run(240);
+            UnitBase krip = Units().Single(x => x.IsEnemy());
+            Assert.Equal("Cell 2 4", krip.GetCell().name);
+            Click("Cell 0 0");
+            Click("Cell 2 3");
+            EngineLoop.Run(2.1f);
+
+            Assert.Equal("Round", Text("Status"));
+            Assert.Equal("Cell 2 3", knight.GetCell().name);
+            Assert.Equal("Cell 2 4", krip.GetCell().name);
         }
 
         [Fact]
@@ -347,7 +392,7 @@ namespace AutoChess.Tests
         public void DroppedArtefactGoesToTheHeroWhenClicked()
         {
             // With this seed the krip drops an artefact.
-            Start(67);
+            Start(61);
             Place("Knight", "Cell 3 1");
             Click("Start");
             EngineLoop.Run(20);

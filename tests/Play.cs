@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using AutoChess.Example;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -18,7 +19,11 @@ namespace AutoChess.Tests
     /// </summary>
     internal static class Play
     {
-        public static void Start(int seed = 1, bool tutorShown = true)
+        /// <summary>
+        /// Loads the scene, then gives the player the gold so that a test can roll and buy freely;
+        /// null keeps the game's own start amount.
+        /// </summary>
+        public static void Start(int seed = 1, bool tutorShown = true, int? gold = 10000)
         {
             PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "AutoChessTests", Guid.NewGuid() + ".txt");
             if (tutorShown)
@@ -29,6 +34,12 @@ namespace AutoChess.Tests
             SceneManager.AddScene(GameScene.Name, GameScene.Build);
             SceneManager.LoadScene(GameScene.Name);
             EngineLoop.Frame();
+            if (gold != null)
+            {
+                Game game = EngineLoop.SceneObjects().Select(x => x.GetComponent<Game>()).First(x => x != null);
+                typeof(Game).GetField("gold", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, gold.Value);
+                UI.GameUI.instance.UpdateGold(gold.Value);
+            }
         }
 
         public static GameObject Find(string name)

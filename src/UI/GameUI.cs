@@ -320,12 +320,12 @@ namespace AutoChess.UI
         public void UpdateTime(float secsCurrent, float timer)
         {
             if(secsCurrent <= 60.0f)
-                timeCurrentText.text = (secsCurrent % 60).ToString("00");
+                timeCurrentText.text = (secsCurrent).ToString("00");
             else
                 timeCurrentText.text = (secsCurrent).ToString("000");
 
             string minutesStat = Mathf.Floor(timer / 60).ToString("00");
-            string secondsStat = (timer % 60).ToString("00");
+            string secondsStat = Mathf.Floor(timer % 60).ToString("00");
             timeTotalText.text = string.Format("{0}:{1}", minutesStat, secondsStat);
         }
         /// <summary>
