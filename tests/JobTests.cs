@@ -170,9 +170,7 @@ namespace AutoChess.Tests
         public void LevelsPastTheParameterTableUseItsLastEntry()
         {
             Start();
-            Buy("Knight").GetDef().paramsPerLevel.RemoveRange(1, 2);
-            Click("Cell 0 0");
-            EngineLoop.Run(1);
+            Place("Knight", "Cell 0 0").GetDef().paramsPerLevel.RemoveRange(1, 2);
             foreach (string cell in new[] { "Cell 1 0", "Cell 2 0" })
             {
                 Place("Knight", cell);
