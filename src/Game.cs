@@ -692,22 +692,22 @@ namespace AutoChess
                     }
                 }
 
-                float lvleChance = 0.3f;
-                float ragChance = 0.1f;
+                float rareChance = 0.3f;
+                float legendaryChance = 0.1f;
 
                 if (round >= 80)
                 {
-                    lvleChance = 0.6f;
-                    ragChance = 0.5f;
+                    rareChance = 0.6f;
+                    legendaryChance = 0.5f;
                 }
 
                 // Rarity follows the player's level: rare from level 3, legendary from level 8,
                 // kripInfo at levels 0 and 1. From round 80 the rates rise to 0.6 and 0.5.
-                if (level > 2 && Random.value < lvleChance && rareUnits.Count > 0)
+                if (level > 2 && Random.value < rareChance && rareUnits.Count > 0)
                 {
                     info = rareUnits[Random.Range(0, rareUnits.Count)];
                 }
-                else if (level > 7 && Random.value < ragChance && legendaryUnits.Count > 0)
+                else if (level > 7 && Random.value < legendaryChance && legendaryUnits.Count > 0)
                 {
                     info = legendaryUnits[Random.Range(0, legendaryUnits.Count)];
                 }
