@@ -243,9 +243,9 @@ namespace AutoChess
             currentState = State.Jumping;
             Vector3 pos = cell.transform.position;
             float dist = Vector3.Distance(this.transform.position, pos);
-            // Jump duration grows with distance: 0 at 0 units and 1 second at 10 units. Beyond 10
-            // units it keeps growing, because Lerp clamps only at 1 while dist / maxDist passes 1.
-            float jumpForce = Mathf.Lerp(0f, 1f, dist / maxDist);
+            // Jump duration grows with distance: 0 at 0 units and 1 second at 10 units. Lerp clamps,
+            // so longer jumps also take 1 second.
+            float jumpTime = Mathf.Lerp(0f, 1f, dist / maxDist);
             if(occupedCell != null)
             {
                 OnGoOutFromCell(occupedCell, this);
@@ -261,7 +261,7 @@ namespace AutoChess
 
             SoundManager.PlaySoundAtPosition(jumpSound, transform.position, SoundManager.SoundType.Sound);
             // Jump height is 0.15 per unit of distance, e.g. 0.6 for a 4-unit jump.
-            transform.DOJump(new Vector3(pos.x, pos.y, pos.z), dist * UnitBase.jumpForce, 1, jumpForce)
+            transform.DOJump(pos, dist * jumpForce, 1, jumpTime)
                 .OnComplete(() => {
                     currentState = newState;
                     if(target != null)
