@@ -113,7 +113,7 @@ namespace AutoChess
             // Cooldown is at least 0.2s plus a jitter of -0.2 to +0.2, e.g. a cooldown of 1 gives
             // 0.8 to 1.2 seconds. This staggers units that would otherwise strike together.
             attackTime = Mathf.Max(def.attackCooldown, minAttackCooldown)
-                + UnityEngine.Random.Range(-0.2f, minAttackCooldown);
+                + UnityEngine.Random.Range(-minAttackCooldown, minAttackCooldown);
 
             float minDist = float.PositiveInfinity;
             Vector3 pos = transform.position;
@@ -362,7 +362,7 @@ namespace AutoChess
             animator.SetTrigger(attackTriggerName);
             this.target.TakeDamage(parameters.damage);
             attackTime = Mathf.Max(def.attackCooldown, minAttackCooldown)
-                + UnityEngine.Random.Range(-0.2f, minAttackCooldown);
+                + UnityEngine.Random.Range(-minAttackCooldown, minAttackCooldown);
         }
     }
 }
