@@ -527,7 +527,7 @@ namespace AutoChess
                 UI.GameUI.instance.UpdateChess(GetActiveChessCount(), GetMaxChessCount());
             }
 
-            List<UnitBase> units = new List<UnitBase>(playerUnits.FindAll(x => x.IsOnField()));
+            List<UnitBase> units = playerUnits.FindAll(x => x.IsOnField());
             units.AddRange(enemyUnits);
             UI.GameUI.instance.CreateHealthDisplays(units);
 

@@ -300,7 +300,7 @@ namespace AutoChess.UI
         {
             healthText.text = "Health: " + currHealth;
             // A maxHealth of 0 gives an infinite or NaN ratio for the slider.
-            healthProgress.value = (float)currHealth/(float)maxHealth;
+            healthProgress.value = (float)currHealth/maxHealth;
         }
         private void UpdateExp(float currExp, float maxExp)
         {
@@ -320,9 +320,9 @@ namespace AutoChess.UI
         public void UpdateTime(float secsCurrent, float timer)
         {
             if(secsCurrent <= 60.0f)
-                timeCurrentText.text = (secsCurrent).ToString("00");
+                timeCurrentText.text = secsCurrent.ToString("00");
             else
-                timeCurrentText.text = (secsCurrent).ToString("000");
+                timeCurrentText.text = secsCurrent.ToString("000");
 
             string minutesStat = Mathf.Floor(timer / 60).ToString("00");
             string secondsStat = Mathf.Floor(timer % 60).ToString("00");

@@ -64,7 +64,7 @@ namespace AutoChess.UI
             if(this.unit != unit)
                 return;
             // Shows health as a 0 to 1 fraction, e.g. 5 of 10 gives 0.5.
-            progress.value = (float)current/(float)max;
+            progress.value = (float)current/max;
         }
     }
 }
