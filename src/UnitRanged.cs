@@ -17,10 +17,10 @@ namespace AutoChess
             // Shoots from the current cell, because no melee range check applies here.
             base.Attack();
             Vector3 fireDirection;
-            Vector3 diff = this.target.transform.position;
+            Vector3 aimPoint = this.target.transform.position;
             // The aim is flattened to the fire point's height, so the trace flies horizontally.
-            diff.y = this.firePoint.position.y;
-            fireDirection = diff - this.firePoint.position;
+            aimPoint.y = this.firePoint.position.y;
+            fireDirection = aimPoint - this.firePoint.position;
             if(this.trace != null)
             {
                 this.trace.Emit(this.firePoint.position, fireDirection);

@@ -75,8 +75,8 @@ namespace AutoChess.UI
         {
             // The flag is stored in PlayerPrefs, so the tutorial runs only until it has been
             // finished once.
-            var isTooltipShown = PlayerPrefs.GetInt("isTutorShown",0) == 1;
-            if(isTooltipShown)
+            var isTutorShown = PlayerPrefs.GetInt("isTutorShown",0) == 1;
+            if(isTutorShown)
             {
                 Deactivate();
             }
