@@ -36,8 +36,7 @@ namespace AutoChess.Tests
             EngineLoop.Frame();
             if (gold != null)
             {
-                Game game = EngineLoop.SceneObjects().Select(x => x.GetComponent<Game>()).First(x => x != null);
-                typeof(Game).GetField("gold", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, gold.Value);
+                typeof(Game).GetField("gold", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Find("Game").GetComponent<Game>(), gold.Value);
                 UI.GameUI.instance.UpdateGold(gold.Value);
             }
         }
